@@ -29,22 +29,22 @@ namespace BmpTo84c
                 return;
             }
 
-            // Setup for number of bits in each color channel
-            int redBits;
-            int greenBits;
-            int blueBits;
+            // Setup for the largest value of each color channel
+            int redMax;
+            int greenMax;
+            int blueMax;
 
             if (args[0] == "-8")
             {
-                blueBits = 3;
-                greenBits = 7;
-                redBits = 7;
+                blueMax = 3;
+                greenMax = 7;
+                redMax = 7;
             }
             else
             {
-                blueBits = 31;
-                greenBits = 63;
-                redBits = 31;
+                blueMax = 31;
+                greenMax = 63;
+                redMax = 31;
             }
 
             // Bitmap from parameter
@@ -89,9 +89,9 @@ namespace BmpTo84c
 
                     // Get pixel and convert
                     Color pixel = image.GetPixel(i, j);
-                    byte blue = (byte)Math.Round((((float)pixel.B) / 255) * blueBits);
-                    byte green = (byte)Math.Round((((float)pixel.G) / 255) * greenBits);
-                    byte red = (byte)Math.Round((((float)pixel.R) / 255) * redBits);
+                    byte blue = (byte)Math.Round((((float)pixel.B) / 255) * blueMax);
+                    byte green = (byte)Math.Round((((float)pixel.G) / 255) * greenMax);
+                    byte red = (byte)Math.Round((((float)pixel.R) / 255) * redMax);
 
                     // 8-bit or 16-bit output
                     if (args[0] == "-8")
